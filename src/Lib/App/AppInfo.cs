@@ -122,9 +122,8 @@ namespace Lib.App
             // then throws.
             var asm = System.Reflection.Assembly.GetEntryAssembly();
 
-            // Uri.AbsolutePath keeps percent-escapes, so a path containing spaces comes back with
-            // %20.
-            this.path = (new Uri(asm.CodeBase)).AbsolutePath;
+            // Uri.LocalPath undoes percent-escapes, so a path containing spaces keeps them.
+            this.path = (new Uri(asm.CodeBase)).LocalPath;
             this.dir = System.IO.Path.GetDirectoryName(this.path);
 
             var attrTitle = asm.GetCustomAttributes(typeof(System.Reflection.AssemblyTitleAttribute), false);

@@ -97,12 +97,11 @@ namespace Lib.IO.Epub
             foreach (int i in Enumerable.Range(0, lines.Length))
             {
                 // Lines are trimmed before the empty test, so a line of only spaces counts as
-                // blank. Blank lines add nothing unless BlankLineConvert is IdeographicSpace or
-                // PageBreak.
+                // blank. Blank lines add nothing unless BlankLineConvert is Preserve or PageBreak.
                 lines[i] = lines[i].Trim();
                 if (string.IsNullOrEmpty(lines[i]))
                 {
-                    if (BlankLineConvert == XhtmlBlankLineConvert.IdeographicSpace)
+                    if (BlankLineConvert == XhtmlBlankLineConvert.Preserve)
                     {
                         el_body.Add(new XElement(ns + "p", new XElement(ns + "br")));
                     }

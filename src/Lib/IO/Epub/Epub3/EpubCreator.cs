@@ -659,14 +659,14 @@ namespace Lib.IO.Epub.Epub3
                     var xeItemRef = new XElement(xeSpine.Name.Namespace + "itemref",
                                                     new XAttribute("idref", id));
                     xeSpine.Add(xeItemRef);
-                    // pageSpread counts spine items only. With OddRight and HorizontalTb, items 0,
+                    // pageSpread counts spine items only. With OnePage and HorizontalTb, items 0,
                     // 2, 4 go right and 1, 3 go left. VerticalRl flips this, and the other start
                     // value flips it again.
                     if (this.Comic != null && this.Comic.Spread != ComicSpread.None)
                     {
                         var spread = @"page-spread-right";
                         var left = false;
-                        if (this.Comic.PageSpreadStart == ComicPageSpreadStart.OddRight)
+                        if (this.Comic.PageSpreadStart == ComicPageSpreadStart.OnePage)
                         {
                             if (this.WritingMode == EpubWritingMode.VerticalRl && pageSpread % 2 == 0)
                             {
