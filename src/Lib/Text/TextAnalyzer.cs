@@ -10,8 +10,9 @@ namespace Lib.Text
         /// <summary>
         /// Tells the encoding of a text from its bytes. A byte-order mark decides first (UTF-8,
         /// UTF-16 LE and BE); then an escape sequence means ISO-2022-JP; then text that is valid
-        /// UTF-8 is UTF-8. Otherwise the text is EUC-JP when its bytes fit EUC-JP and not
-        /// Shift_JIS, and Shift_JIS in every other case.
+        /// UTF-8 is UTF-8. Otherwise the text is EUC-JP when every byte fits EUC-JP, and Shift_JIS
+        /// in every other case: Shift_JIS text nearly always holds a lead byte below 0xA1, which
+        /// EUC-JP never uses.
         /// </summary>
         /// <param name="bytes">テキストデータ</param>
         /// <returns>文字エンコーディング</returns>
@@ -32,7 +33,7 @@ namespace Lib.Text
                 if (bytes[i] >= 0x80) ascii = false;
             }
             if (ascii || IsUtf8(bytes)) return new UTF8Encoding(false);
-            if (IsEucJp(bytes) && !IsShiftJis(bytes)) return Encoding.GetEncoding("euc-jp");
+            if (IsEucJp(bytes)) return Encoding.GetEncoding("euc-jp");
             return Encoding.GetEncoding("shift_jis");
         }
 
@@ -61,25 +62,6 @@ namespace Lib.Text
                 {
                     if (++i >= bytes.Length || (bytes[i] & 0xC0) != 0x80) return false;
                 }
-            }
-            return true;
-        }
-
-        private static bool IsShiftJis(byte[] bytes)
-        {
-            for (int i = 0; i < bytes.Length; i++)
-            {
-                int b = bytes[i];
-                // ASCII and the single-byte half-width katakana.
-                if (b < 0x80 || (b >= 0xA1 && b <= 0xDF)) continue;
-                if ((b >= 0x81 && b <= 0x9F) || (b >= 0xE0 && b <= 0xFC))
-                {
-                    if (++i >= bytes.Length) return false;
-                    int t = bytes[i];
-                    if (t < 0x40 || t == 0x7F || t > 0xFC) return false;
-                    continue;
-                }
-                return false;
             }
             return true;
         }
