@@ -233,6 +233,17 @@ namespace EpubWriter
             }
         }
 
+        void DataGrid_AutoGeneratingColumn(object sender, DataGridAutoGeneratingColumnEventArgs e)
+        {
+            // The icon column shows the icon rather than its type name.
+            if (e.PropertyName == nameof(ContentItem.Icon))
+            {
+                var image = new FrameworkElementFactory(typeof(Image));
+                image.SetBinding(Image.SourceProperty, new System.Windows.Data.Binding(e.PropertyName));
+                e.Column = new DataGridTemplateColumn { CellTemplate = new DataTemplate { VisualTree = image } };
+            }
+        }
+
         void DataGrid_GotFocus(object sender, RoutedEventArgs e)
         {
             // Focusing a column 3 cell starts editing at once. DataGrid_BeginningEdit can still

@@ -110,44 +110,41 @@ namespace Lib.IO
             ushort flags = 0x0800;
             var isDirectory = entryName.EndsWith("/");
 
-            var local = new BinaryWriter(new MemoryStream());
-            local.Write(0x04034b50u);
-            local.Write((ushort)20);
-            local.Write(flags);
-            local.Write(method);
-            local.Write(dosTime);
-            local.Write(dosDate);
-            local.Write(crc);
-            local.Write((uint)stored.Length);
-            local.Write((uint)data.Length);
-            local.Write((ushort)name.Length);
-            local.Write((ushort)0);
-            local.Write(name);
-            local.Flush();
-            var header = ((MemoryStream)local.BaseStream).ToArray();
-
-            var central = new BinaryWriter(new MemoryStream());
-            central.Write(0x02014b50u);
-            central.Write((ushort)20);
-            central.Write((ushort)20);
-            central.Write(flags);
-            central.Write(method);
-            central.Write(dosTime);
-            central.Write(dosDate);
-            central.Write(crc);
-            central.Write((uint)stored.Length);
-            central.Write((uint)data.Length);
-            central.Write((ushort)name.Length);
-            central.Write((ushort)0);
-            central.Write((ushort)0);
-            central.Write((ushort)0);
-            central.Write((ushort)0);
-            // The MS-DOS directory attribute.
-            central.Write(isDirectory ? 0x10u : 0u);
-            central.Write((uint)offset);
-            central.Write(name);
-            central.Flush();
-            centralDirectory.Add(((MemoryStream)central.BaseStream).ToArray());
+            // The fields from the flags to the extra length stand alike in both headers.
+            void Fields(BinaryWriter w)
+            {
+                w.Write(flags);
+                w.Write(method);
+                w.Write(dosTime);
+                w.Write(dosDate);
+                w.Write(crc);
+                w.Write((uint)stored.Length);
+                w.Write((uint)data.Length);
+                w.Write((ushort)name.Length);
+                w.Write((ushort)0);
+            }
+            var header = Bytes(w =>
+            {
+                w.Write(0x04034b50u);
+                w.Write((ushort)20);
+                Fields(w);
+                w.Write(name);
+            });
+            centralDirectory.Add(Bytes(w =>
+            {
+                w.Write(0x02014b50u);
+                w.Write((ushort)20);
+                w.Write((ushort)20);
+                Fields(w);
+                // The comment length, the disk number and the internal attributes.
+                w.Write((ushort)0);
+                w.Write((ushort)0);
+                w.Write((ushort)0);
+                // The MS-DOS directory attribute.
+                w.Write(isDirectory ? 0x10u : 0u);
+                w.Write((uint)offset);
+                w.Write(name);
+            }));
 
             stream.Write(header, 0, header.Length);
             stream.Write(stored, 0, stored.Length);
@@ -168,19 +165,30 @@ namespace Lib.IO
                 stream.Write(record, 0, record.Length);
                 offset += record.Length;
             }
-            var end = new BinaryWriter(new MemoryStream());
-            end.Write(0x06054b50u);
-            end.Write((ushort)0);
-            end.Write((ushort)0);
-            end.Write((ushort)centralDirectory.Count);
-            end.Write((ushort)centralDirectory.Count);
-            end.Write((uint)(offset - start));
-            end.Write((uint)start);
-            end.Write((ushort)0);
-            end.Flush();
-            var bytes = ((MemoryStream)end.BaseStream).ToArray();
+            var bytes = Bytes(w =>
+            {
+                w.Write(0x06054b50u);
+                w.Write((ushort)0);
+                w.Write((ushort)0);
+                w.Write((ushort)centralDirectory.Count);
+                w.Write((ushort)centralDirectory.Count);
+                w.Write((uint)(offset - start));
+                w.Write((uint)start);
+                w.Write((ushort)0);
+            });
             stream.Write(bytes, 0, bytes.Length);
             stream.Flush();
+        }
+
+        private static byte[] Bytes(Action<BinaryWriter> write)
+        {
+            using (var ms = new MemoryStream())
+            using (var writer = new BinaryWriter(ms))
+            {
+                write(writer);
+                writer.Flush();
+                return ms.ToArray();
+            }
         }
 
         private static uint[] CreateCrcTable()
