@@ -52,7 +52,7 @@ namespace EpubWriter.Tests
                 epub.Creators = new[] { new BookCreator("Ann") };
                 epub.Publisher = "Press";
                 epub.AddEntryFromFile("cover.jpg", image, MediaType.ImageJpeg);
-                epub.AddEntryFromXhtmlString("nav.xhtml", new Lib.IO.Epub.Epub3.NavigationBuilder("en", "Contents", null).Add("a.xhtml", "A").ToNavigationString());
+                epub.AddEntryFromXhtmlString("nav.xhtml", EpubFactoryProvider.CreateInstance().CreateNavigationBuilder("en", "Contents", null).Add("a.xhtml", "A").ToNavigationString());
                 epub.AddEntryFromString("a.xhtml", "first");
                 epub.AddEntryFromString("b.xhtml", "second");
                 epub.CoverPage = "cover.jpg";
@@ -173,7 +173,7 @@ namespace EpubWriter.Tests
         [Fact]
         public void NestsTheNavigation()
         {
-            var nav = new Lib.IO.Epub.Epub3.NavigationBuilder("en", "Contents", EpubWritingMode.VerticalRl)
+            var nav = EpubFactoryProvider.CreateInstance().CreateNavigationBuilder("en", "Contents", EpubWritingMode.VerticalRl)
                 .SetNavTitle("Index")
                 .Add("a.xhtml", "A")
                 .Indent("Part")
