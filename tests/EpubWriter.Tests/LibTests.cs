@@ -181,6 +181,8 @@ namespace EpubWriter.Tests
                 .Unindent()
                 .Unindent()
                 .Add("c.xhtml", "C")
+                .Indent()
+                .Add("d.xhtml", "D")
                 .ToNavigationString();
             var doc = XDocument.Parse(nav);
             Assert.Contains("vertical-rl", doc.Descendants(Xhtml + "style").Single().Value);
@@ -190,7 +192,8 @@ namespace EpubWriter.Tests
             Assert.Equal(3, top.Count);
             Assert.Equal("Part", top[1].Element(Xhtml + "span").Value);
             Assert.Equal("b.xhtml", (string)top[1].Element(Xhtml + "ol").Element(Xhtml + "li").Element(Xhtml + "a").Attribute("href"));
-            Assert.Equal("C", top[2].Value);
+            // A nameless Indent nests in the previous li, as an ol holds only li.
+            Assert.Equal("d.xhtml", (string)top[2].Element(Xhtml + "ol").Element(Xhtml + "li").Element(Xhtml + "a").Attribute("href"));
         }
 
         [Fact]

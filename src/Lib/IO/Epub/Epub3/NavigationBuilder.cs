@@ -177,9 +177,9 @@ namespace Lib.IO.Epub.Epub3
                 }
                 else
                 {
-                    // With an empty name, no li is made, so an Indent() nests the new ol directly
-                    // inside the current ol.
-                    var el_current = el_ol; // 今じぶんが作っている要素
+                    // With an empty name, no li is made, so an Indent() nests the new ol in the
+                    // previous li, or directly inside the current ol when it has no li yet.
+                    var el_current = row.Item3 > 0 ? el_ol.Elements(ns + "li").LastOrDefault() ?? el_ol : el_ol; // 今じぶんが作っている要素
                     if (!string.IsNullOrEmpty(row.Item2))
                     {
                         if (string.IsNullOrEmpty(row.Item1))
