@@ -52,15 +52,15 @@ namespace Lib.IO.DirectoryFinder {
 		public void FindStart( string name ) {
 			var args = new DirectoryFinderEventArgs(name);
 			Start?.Invoke(this, args);
-			bool canceled = !Walk(name);
+			var regex = string.IsNullOrEmpty(SearchPattern) ? null : new System.Text.RegularExpressions.Regex(SearchPattern);
+			bool canceled = !Walk(name, regex);
 			End?.Invoke(this, args, canceled);
 		}
 
 		/// <summary>
 		/// Returns false once a handler has canceled the search.
 		/// </summary>
-		private bool Walk( string dir ) {
-			var regex = string.IsNullOrEmpty(SearchPattern) ? null : new System.Text.RegularExpressions.Regex(SearchPattern);
+		private bool Walk( string dir, System.Text.RegularExpressions.Regex regex ) {
 			var files = System.IO.Directory.GetFiles(dir);
 			System.Array.Sort(files, System.StringComparer.Ordinal);
 			foreach( var file in files ) {
@@ -82,7 +82,7 @@ namespace Lib.IO.DirectoryFinder {
 				if( skip ) {
 					continue;
 				}
-				if( !Walk(sub) ) {
+				if( !Walk(sub, regex) ) {
 					return false;
 				}
 				bool cancel = false;
