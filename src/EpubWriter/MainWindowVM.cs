@@ -84,7 +84,12 @@ namespace EpubWriter
         /// The listed images that can be the cover, after an item that stands for no cover.
         /// </summary>
         public List<ContentItem> CoverImages =>
-            new[] { noCover }.Concat(ItemList.Where(x => !string.IsNullOrEmpty(x.Path) && FileUtil.IsCoverImageExt(Path.GetExtension(x.FileName)))).ToList();
+            new[] { noCover }.Concat(Sources.Where(x => FileUtil.IsCoverImageExt(Path.GetExtension(x.FileName)))).ToList();
+
+        /// <summary>
+        /// The rows that have a source, in list order; the others stand for generated entries.
+        /// </summary>
+        private List<ContentItem> Sources => ItemList.Where(x => !string.IsNullOrEmpty(x.Path)).ToList();
 
         /// <summary>
         /// The FileName of the cover among CoverImages.
@@ -209,7 +214,7 @@ namespace EpubWriter
             }
 
             string cover = null;
-            var sources = ItemList.Where(x => !string.IsNullOrEmpty(x.Path)).ToList();
+            var sources = Sources;
             for (int i = 0; i < sources.Count; i++)
             {
                 var item = sources[i];
@@ -249,7 +254,7 @@ namespace EpubWriter
             try
             {
                 if (string.IsNullOrEmpty(Title)) throw new CreateEpubException(Resources.ErrorTitle);
-                sources = ItemList.Where(x => !string.IsNullOrEmpty(x.Path)).ToList();
+                sources = Sources;
                 if (sources.Count == 0) throw new CreateEpubException(Resources.ErrorNoContents);
                 foreach (var item in sources.Where(x => Path.GetExtension(x.FileName).ToLower() == ".xhtml"))
                 {
@@ -313,8 +318,9 @@ namespace EpubWriter
             var language = Language == 0 ? "ja" : "en";
             IXhtmlConverterProvider provider = Language == 0 ? new JpXhtmlConverterProvider() : (IXhtmlConverterProvider)new XhtmlConverterProvider(language);
             var writingMode = OrientationVertical ? EpubWritingMode.VerticalRl : EpubWritingMode.HorizontalTb;
-            // RubyTarget 0 gives ruby once in the book, 1 once in each page, 2 every time.
-            var ruby = LoadRuby();
+            // RubyTarget 0 gives ruby once in the book, 1 once in each page, 2 every time; with 1
+            // each page loads a dictionary of its own.
+            var ruby = RubyTarget == 1 ? null : LoadRuby();
             var factory = EpubFactoryProvider.CreateInstance();
 
             StartProgress?.Invoke(sources.Count);
