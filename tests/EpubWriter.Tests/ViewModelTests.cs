@@ -282,9 +282,16 @@ namespace EpubWriter.Tests
             Directory.CreateDirectory(Path.Combine(folder, "OEBPS"));
             File.WriteAllText(Path.Combine(folder, "mimetype"), "application/epub+zip");
             File.WriteAllText(Path.Combine(folder, "OEBPS", "a.xhtml"), "page");
+            var epub = folder + ".epub";
+            // A pack that fails in the background, here on a locked file, leaves no archive.
+            using (File.Open(Path.Combine(folder, "OEBPS", "a.xhtml"), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                EpubUtil.PackAsync(folder);
+                WaitForTools();
+            }
+            Assert.False(File.Exists(epub));
             EpubUtil.PackAsync(folder);
             WaitForTools();
-            var epub = folder + ".epub";
             var bytes = File.ReadAllBytes(epub);
             Assert.Equal("mimetype", Encoding.ASCII.GetString(bytes, 30, 8));
             Assert.Equal(0, BitConverter.ToInt16(bytes, 8));
@@ -296,6 +303,14 @@ namespace EpubWriter.Tests
             WaitForTools();
             Assert.Equal("page", File.ReadAllText(Path.Combine(folder, "OEBPS", "a.xhtml")));
             Assert.Equal("application/epub+zip", File.ReadAllText(Path.Combine(folder, "mimetype")));
+
+            // An unpack that fails partway, here on a damaged entry, leaves no folder.
+            var broken = File.ReadAllBytes(epub);
+            broken[Encoding.ASCII.GetString(broken).IndexOf("OEBPS/a.xhtml") + 13] = 0xFF;
+            File.WriteAllBytes(Path.Combine(dir, "Broken.epub"), broken);
+            EpubUtil.UnpackAsync(Path.Combine(dir, "Broken.epub"));
+            WaitForTools();
+            Assert.False(Directory.Exists(Path.Combine(dir, "Broken")));
 
             File.Delete(Path.Combine(folder, "mimetype"));
             File.Delete(epub);

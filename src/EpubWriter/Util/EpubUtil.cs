@@ -102,12 +102,13 @@ namespace EpubWriter.Util {
 
 		/// <summary>
 		/// Returns to the caller at the first await, and the counter stays raised while the archive
-		/// is written.
+		/// is written. A failure in the background deletes the partial archive, so a retry can
+		/// write it again.
 		/// </summary>
 		private async static void PackAsync(string name, string dest, string mimetype) {
 			Interlocked.Increment(ref toolRunning);
 			string mimetypeFn = Path.Combine(name, mimetype);
-			await Task.Run(() => {
+			Task task = Task.Run(() => {
 				using(FileStream fs = File.OpenWrite(dest)) {
 					using(ZipFileCreator zip = new ZipFileCreator(fs)) {
 						// The EPUB container format expects "mimetype" as the first entry, stored
@@ -137,7 +138,13 @@ namespace EpubWriter.Util {
 					}
 				}
 			});
-			Interlocked.Decrement(ref toolRunning);
+			try {
+				await task;
+			} catch( Exception ) {
+				File.Delete(dest);
+			} finally {
+				Interlocked.Decrement(ref toolRunning);
+			}
 		}
 
 		/// <summary>
@@ -162,12 +169,23 @@ namespace EpubWriter.Util {
 			UnpackAsync(name, destName);
 		}
 
+		/// <summary>
+		/// A failure in the background deletes the partial folder, so a retry can write it again.
+		/// </summary>
 		private async static void UnpackAsync(string name, string dest) {
 			Interlocked.Increment(ref toolRunning);
-			await Task.Run(() => {
+			Task task = Task.Run(() => {
 				ZipFile.ExtractToDirectory(name, dest);
 			});
-			Interlocked.Decrement(ref toolRunning);
+			try {
+				await task;
+			} catch( Exception ) {
+				if( Directory.Exists(dest) ) {
+					Directory.Delete(dest, true);
+				}
+			} finally {
+				Interlocked.Decrement(ref toolRunning);
+			}
 		}
 
 		#endregion
