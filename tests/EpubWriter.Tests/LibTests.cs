@@ -133,6 +133,8 @@ namespace EpubWriter.Tests
             var every = conv.ToXhtml("漢字と漢字 x\n漢字", "t", "s.css", false);
             Assert.Contains(ruby + "と" + ruby + " x</p>", every);
             Assert.Equal(3, every.Split(new[] { ruby }, StringSplitOptions.None).Length - 1);
+            // Text after an inline element gets its ruby too.
+            Assert.Equal(2, conv.ToXhtml("漢字<em>x</em>漢字", "t", "s.css", true).Split(new[] { ruby }, StringSplitOptions.None).Length - 1);
             Assert.Null(new RubyDictionaryElement("x").MakeTag());
             Assert.Equal("<ruby>a&amp;b<rt>&lt;c</rt></ruby>", Make("a&b", "<c"));
         }

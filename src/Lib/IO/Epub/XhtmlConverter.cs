@@ -183,7 +183,9 @@ namespace Lib.IO.Epub
             if (RubyOnce && pair.Value.IsUsed) return;
 
             // テキストノードを対象に置換する
-            foreach (var xt in xe.Nodes().Where(x => x.NodeType == XmlNodeType.Text).Cast<XText>())
+            // The nodes are listed before any is replaced, as a replaced node leaves the element
+            // and would end a lazy walk there.
+            foreach (var xt in xe.Nodes().Where(x => x.NodeType == XmlNodeType.Text).Cast<XText>().ToArray())
             {
                 // The key is escaped the same way as the text node, so keys holding "&" or "<"
                 // still match the serialized text.
