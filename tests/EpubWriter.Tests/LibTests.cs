@@ -240,6 +240,8 @@ namespace EpubWriter.Tests
             Assert.True(loaded.GetBool("Content", "On", false));
             Assert.Equal("none", loaded.GetString("Content", "Off", "none"));
             Assert.Contains("key=\"Text.a.b\"", File.ReadAllText(file));
+            // Without a name, the file is the one beside the program, whatever the current folder.
+            Assert.Equal(AppInfo.Instance.Dir, Path.GetDirectoryName(new AppConfigSetting().FileName));
         }
     }
 }

@@ -126,9 +126,8 @@ namespace Lib.App.Setting
             {
                 asm = Assembly.GetExecutingAssembly();
             }
-            // The name has no directory, so it resolves against the current working directory
-            // rather than the exe folder.
-            return Path.GetFileName(asm.Location) + ".config";
+            // The full path keeps the file beside the exe, whatever the current working directory.
+            return asm.Location + ".config";
         }
     }
 }
