@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -388,10 +389,16 @@ namespace Lib.IO.Epub.Epub3
             if (this.disposed == false)
             {
                 // The OPF must be added before the zip is disposed, because no entries can be
-                // added after that.
-                this.zip.AddEntryFromString(EpubCreator.fullPath, CreateOpf());
-                this.zip.Dispose();
-                this.disposed = true;
+                // added after that. The zip is closed even when the OPF cannot be made.
+                try
+                {
+                    this.zip.AddEntryFromString(EpubCreator.fullPath, CreateOpf());
+                }
+                finally
+                {
+                    this.zip.Dispose();
+                    this.disposed = true;
+                }
             }
         }
 
@@ -420,7 +427,8 @@ namespace Lib.IO.Epub.Epub3
                                 new XAttribute("version", "3.0"),
                                 new XAttribute("unique-identifier", "bookid"));
             xd.Add(xePackage);
-            // Each non-empty prefix from the comic option becomes a prefix attribute on package.
+            // The non-empty prefixes from the comic option go in the package's one prefix
+            // attribute, separated by spaces.
             if (this.Comic != null)
             {
                 var prefixes = this.Comic.GetPrefixes();
@@ -428,7 +436,7 @@ namespace Lib.IO.Epub.Epub3
                 {
                     foreach (var prefix in prefixes.Where(x => string.IsNullOrEmpty(x) == false))
                     {
-                        xePackage.Add(new XAttribute("prefix", prefix));
+                        xePackage.SetAttributeValue("prefix", ((string)xePackage.Attribute("prefix") + " " + prefix).Trim());
                     }
                 }
             }
@@ -512,21 +520,21 @@ namespace Lib.IO.Epub.Epub3
             }
 
             // A single UtcNow is read so that dc:date and dcterms:modified come from the same
-            // instant.
+            // instant. The invariant culture keeps the Gregorian calendar and the ':' separator.
             var utcNow = DateTime.UtcNow;
             if (string.IsNullOrEmpty(this.Publisher) == false)
             {
                 xeMetadata.Add(new XElement(dc + "publisher", this.Publisher));
                 // dc:date is written only when a publisher is set, and it carries the date with
                 // the time fixed at midnight.
-                xeMetadata.Add(new XElement(dc + "date", utcNow.ToString(@"yyyy-MM-ddT00:00:00Z")));
+                xeMetadata.Add(new XElement(dc + "date", utcNow.ToString(@"yyyy-MM-ddT00:00:00Z", CultureInfo.InvariantCulture)));
             }
 
             xeMetadata.Add(new XElement(dc + "language", this.Language));
 
             xeMetadata.Add(new XElement(p + "meta",
                                         new XAttribute("property", "dcterms:modified"),
-                                        utcNow.ToString(@"yyyy-MM-ddTHH:mm:ssZ")));
+                                        utcNow.ToString(@"yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture)));
 
             this.AddComicMetaData(xeMetadata);
 
