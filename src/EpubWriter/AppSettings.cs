@@ -93,8 +93,9 @@ namespace EpubWriter
         /// </summary>
         public static string InitFilename
         {
-            // Exchanging the field with its own value reads it atomically.
-            get { return Interlocked.Exchange(ref initFilename, initFilename); }
+            // CompareExchange with null and null never changes the field, so it serves as an
+            // atomic read.
+            get { return Interlocked.CompareExchange(ref initFilename, null, null); }
             set { Interlocked.Exchange(ref initFilename, value); }
         }
 
@@ -183,8 +184,8 @@ namespace EpubWriter
                 this.PngToJpeg = false;
                 this.TextEncoding = AppSettings.TextEncodingAuto;
                 this.IndexOrientation = AppSettings.IndexOrientationAuto;
-                this.CssName = "";
-                this.IndexName = "";
+                this.CssName = "pages";
+                this.IndexName = "index";
 
                 AppConfigSetting appConfigSetting = new AppConfigSetting(AppSettings.InitFilename);
                 if (appConfigSetting.Load())
@@ -242,8 +243,9 @@ namespace EpubWriter
 
                 }
 
-                // An empty or missing name is replaced after loading, so CssName and IndexName are
-                // never empty once Load returns.
+                // The defaults above stand for a missing name, even when loading throws, and an
+                // empty name is replaced after loading, so CssName and IndexName are never empty
+                // once Load returns.
                 if (string.IsNullOrEmpty(this.CssName))
                 {
                     this.CssName = "pages";
