@@ -201,7 +201,7 @@ namespace EpubWriter
                 vm.AddListByFolder(file, false);
                 return true;
             }
-            else if (File.Exists(file) && Path.GetExtension(file) == ".zip")
+            else if (File.Exists(file) && Path.GetExtension(file).ToLower() == ".zip")
             {
                 vm.AddListByFolder(file, true);
                 return true;
