@@ -25,7 +25,7 @@ namespace EpubWriter.Util {
 		}
 
 		public static bool IsImageExt(string ext) {
-			List<string> imageTburl = new List<string>()
+			List<string> imageExts = new List<string>()
 			{
 				".jpg",
 				".jpeg",
@@ -33,7 +33,7 @@ namespace EpubWriter.Util {
 				".gif",
 				".svg"
 			};
-			if( imageTburl.Contains(ext.ToLower()) ) {
+			if( imageExts.Contains(ext.ToLower()) ) {
 				return true;
 			}
 			return false;
@@ -43,14 +43,14 @@ namespace EpubWriter.Util {
 		/// The same as IsImageExt except that ".svg" is not accepted.
 		/// </summary>
 		public static bool IsCoverImageExt(string ext) {
-			List<string> imageTburl = new List<string>()
+			List<string> imageExts = new List<string>()
 			{
 				".jpg",
 				".jpeg",
 				".png",
 				".gif",
 			};
-			if( imageTburl.Contains(ext.ToLower()) ) {
+			if( imageExts.Contains(ext.ToLower()) ) {
 				return true;
 			}
 			return false;

@@ -147,10 +147,10 @@ namespace Lib.App
             {
                 this.copyright = ((System.Reflection.AssemblyCopyrightAttribute)attrCopyright[0]).Copyright;
             }
-            var attrDescription = asm.GetCustomAttributes(typeof(System.Reflection.AssemblyFileVersionAttribute), false);
-            if (attrDescription.Length > 0)
+            var attrFileVersion = asm.GetCustomAttributes(typeof(System.Reflection.AssemblyFileVersionAttribute), false);
+            if (attrFileVersion.Length > 0)
             {
-                this.fileVersion = ((System.Reflection.AssemblyFileVersionAttribute)attrDescription[0]).Version;
+                this.fileVersion = ((System.Reflection.AssemblyFileVersionAttribute)attrFileVersion[0]).Version;
             }
             this.version = asm.GetName().Version;
         }
