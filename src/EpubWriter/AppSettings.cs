@@ -218,25 +218,25 @@ namespace EpubWriter
                     // A stored encoding name that .NET cannot resolve falls back to auto, so later
                     // calls to Encoding.GetEncoding with this value do not fail on a bad file
                     // entry.
-                    string str = appConfigSetting.GetString(AppSettings.SectionDefault, AppSettings.KeyTextEncoding, this.TextEncoding);
-                    if (str != AppSettings.TextEncodingAuto)
+                    string textEncoding = appConfigSetting.GetString(AppSettings.SectionDefault, AppSettings.KeyTextEncoding, this.TextEncoding);
+                    if (textEncoding != AppSettings.TextEncodingAuto)
                     {
                         try
                         {
-                            Encoding.GetEncoding(str);
+                            Encoding.GetEncoding(textEncoding);
                         }
                         catch (Exception)
                         {
-                            str = AppSettings.TextEncodingAuto;
+                            textEncoding = AppSettings.TextEncodingAuto;
                         }
                     }
-                    this.TextEncoding = str;
-                    string str2 = appConfigSetting.GetString(AppSettings.SectionDefault, AppSettings.KeyIndexOrientation, this.IndexOrientation);
+                    this.TextEncoding = textEncoding;
+                    string indexOrientation = appConfigSetting.GetString(AppSettings.SectionDefault, AppSettings.KeyIndexOrientation, this.IndexOrientation);
                     // Only the two known orientations are accepted; any other stored text leaves
                     // the default auto in place.
-                    if (str2 == AppSettings.IndexOrientationVerticalRl || str2 == AppSettings.IndexOrientationHorizontalTb)
+                    if (indexOrientation == AppSettings.IndexOrientationVerticalRl || indexOrientation == AppSettings.IndexOrientationHorizontalTb)
                     {
-                        this.IndexOrientation = str2;
+                        this.IndexOrientation = indexOrientation;
                     }
                     this.CssName = appConfigSetting.GetString(AppSettings.SectionDefault, AppSettings.KeyCssName, this.CssName);
                     this.IndexName = appConfigSetting.GetString(AppSettings.SectionDefault, AppSettings.KeyIndexName, this.IndexName);

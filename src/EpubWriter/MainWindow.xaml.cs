@@ -216,11 +216,11 @@ namespace EpubWriter
             // different from Item3 of UpdateEntries.
             if (e.Column.DisplayIndex == 3 && !string.IsNullOrEmpty(vm.ItemList[e.Row.GetIndex()].Path))
             {
-                var t = vm.UpdateEntries();
+                var entries = vm.UpdateEntries();
                 var entry = vm.ItemList[e.Row.GetIndex()].NewEntryName1;
                 var ext = Path.GetExtension(entry);
                 if (vm.Layout == 1 && vm.GeneratePageFromImage &&
-                    FileUtil.IsImageExt(ext) && entry != t.Item3)
+                    FileUtil.IsImageExt(ext) && entry != entries.Item3)
                 {
                     return;
                 }

@@ -233,16 +233,16 @@ namespace EpubWriter.Util {
 			RubyDictionary dict = new RubyDictionary();
 			foreach( string line in lines ) {
 				// string の分割
-				string[] tmp = line.Split(new char[] { '\t' });
-				if( tmp.Length >= 2 ) {
-					if( tmp.Length == 2 ) {
-						tmp = new string[] { tmp[0], tmp[0], tmp[1] };
+				string[] fields = line.Split(new char[] { '\t' });
+				if( fields.Length >= 2 ) {
+					if( fields.Length == 2 ) {
+						fields = new string[] { fields[0], fields[0], fields[1] };
 					}
-					RubyDictionaryElement rdelem = new RubyDictionaryElement(tmp[0]);
+					RubyDictionaryElement rdelem = new RubyDictionaryElement(fields[0]);
 					dict.Add(rdelem);
-					for( int i = 1 ; i + 1 < tmp.Length ; i += 2 ) {
-						var par = tmp[i];
-						var child = tmp[i + 1].Replace("\t", "");
+					for( int i = 1 ; i + 1 < fields.Length ; i += 2 ) {
+						var par = fields[i];
+						var child = fields[i + 1].Replace("\t", "");
 						rdelem.AddTarget(par, child);
 					}
 				}
