@@ -316,7 +316,7 @@ namespace EpubWriter
             var nav = entries.Item2;
             var cover = entries.Item3;
             var language = Language == 0 ? "ja" : "en";
-            IXhtmlConverterProvider provider = Language == 0 ? new JpXhtmlConverterProvider() : (IXhtmlConverterProvider)new XhtmlConverterProvider(language);
+            IXhtmlConverterProvider provider = Language == 0 ? new JpXhtmlConverterProvider() : new XhtmlConverterProvider(language);
             var writingMode = OrientationVertical ? EpubWritingMode.VerticalRl : EpubWritingMode.HorizontalTb;
             // RubyTarget 0 gives ruby once in the book, 1 once in each page, 2 every time; with 1
             // each page loads a dictionary of its own.

@@ -241,9 +241,7 @@ namespace EpubWriter.Util {
 					RubyDictionaryElement rdelem = new RubyDictionaryElement(fields[0]);
 					dict.Add(rdelem);
 					for( int i = 1 ; i + 1 < fields.Length ; i += 2 ) {
-						var par = fields[i];
-						var child = fields[i + 1].Replace("\t", "");
-						rdelem.AddTarget(par, child);
+						rdelem.AddTarget(fields[i], fields[i + 1]);
 					}
 				}
 			}

@@ -120,7 +120,7 @@ namespace Lib.App.Setting
                 {
                     // Only a case-insensitive "true" counts as true. Anything else present gives
                     // false, not the default.
-                    result = dicKeyValue[key].ToLower() == "true" ? true : false;
+                    result = dicKeyValue[key].ToLower() == "true";
                 }
             }
             return result;
